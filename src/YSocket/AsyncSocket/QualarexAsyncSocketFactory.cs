@@ -1,0 +1,62 @@
+using System.Net;
+
+using YSocket.Util;
+
+namespace YSocket.AsyncSocket
+{
+    /// <summary>
+    /// 논블럭킹 소켓 생성기
+    /// </summary>
+    public class QualarexAsyncSocketFactory
+    {
+
+        /// <summary>
+        /// Binds to this host's first IPv4 address rather than loopback, with a 4-byte header and a
+        /// 1024-byte buffer. The address lookup throws when the host has none.
+        /// </summary>
+        public static QualarexAsyncServerSocket SetupServer(int port)
+        {
+
+            QualarexAsyncServerSocket rrt = new QualarexAsyncServerSocket();
+
+            IPAddress ttt = QualarexNetAddresHelper.GetLocalIPAddress();
+            rrt.LocalSocketIpEndPoint = new IPEndPoint(ttt, port);
+
+            //통신설정
+            Yun통신규약 trts = new Yun통신규약()
+            {
+
+                HeaderSize = 4,
+                SocketBufferSize = 1024
+            };
+
+            rrt.Yun통신규약 = trts;
+            return rrt;
+        }
+
+        /// <summary>
+        /// Targets the same local address, so the client reaches a SetupServer server only when
+        /// both use the same port.
+        /// </summary>
+        public static QualarexAsyncClientSocket SetupClient(int port)
+        {
+
+            QualarexAsyncClientSocket rrt = new QualarexAsyncClientSocket();
+
+            IPAddress ttt = QualarexNetAddresHelper.GetLocalIPAddress();
+            rrt.LocalSocketIpEndPoint = new IPEndPoint(ttt, port);
+
+            //통신설정
+            Yun통신규약 trts = new Yun통신규약()
+            {
+
+                HeaderSize = 4,
+                SocketBufferSize = 1024
+            };
+
+            rrt.Yun통신규약 = trts;
+            return rrt;
+        }
+
+    }
+}
