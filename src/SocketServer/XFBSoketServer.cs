@@ -160,7 +160,7 @@ namespace SocketServer
                 {
                     for (int i = 0; i < _listSocketClient.Count; i++)
                     {
-                        if (_listSocketClient[i].RemoteEndPoint == obj.WorkingSocket.RemoteEndPoint)
+                        if (_listSocketClient[i].RemoteEndPoint.Equals(obj.WorkingSocket.RemoteEndPoint))
                         {
                             if (_disconectedCallback != null)
                             {

@@ -42,7 +42,7 @@ namespace SocketTest
 
         private void 서버종료(object sender, EventArgs e)
         {
-           
+            this._server?.Close();
         }
 
         private void 서버시작(object sender, EventArgs e)

@@ -81,7 +81,7 @@ namespace YSocket.AsyncSocket
         }
 
         /// <summary>
-        /// Order is Disconnect, Shutdown, then Close, and only for a socket that still reports
+        /// Order is Shutdown, Disconnect, then Close, and only for a socket that still reports
         /// Connected.
         /// </summary>
         internal void Close()
@@ -90,8 +90,8 @@ namespace YSocket.AsyncSocket
             {
                 if (this.ConnectedSocket.Connected)
                 {
-                    this.ConnectedSocket.Disconnect(false);
                     this.ConnectedSocket.Shutdown(SocketShutdown.Both);
+                    this.ConnectedSocket.Disconnect(false);
                     this.ConnectedSocket.Close();
                 }
 

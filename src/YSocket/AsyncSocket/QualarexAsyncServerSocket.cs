@@ -52,6 +52,21 @@ namespace YSocket.AsyncSocket
         }
 
         /// <summary>
+        /// Closes every accepted socket and the listener, so the port is free for the next Start.
+        /// </summary>
+        public void Close()
+        {
+            foreach (Socket socket in this._sockets)
+            {
+                socket.Close();
+            }
+            this._sockets.Clear();
+            this.LocalSocket.Close();
+
+            this.ActSysMessage?.Invoke("서버종료");
+        }
+
+        /// <summary>
         /// Only one BeginAccept is pending at a time: the next is queued after the previous
         /// completes, and each accepted socket gets its own receive chain.
         /// </summary>
@@ -69,8 +84,8 @@ namespace YSocket.AsyncSocket
 
                 TaskAwaiter<Socket> tt = ddd;
 
-                // GetResult rethrows a failed accept, e.g. after the listener is closed, and then
-                // no further accept is queued.
+                // A failed accept, e.g. after the listener is closed, queues no further accept.
+                if (task.IsFaulted) return;
                 Socket accepted = tt.GetResult();
                 this._sockets.Add(accepted);
 
@@ -143,6 +158,8 @@ namespace YSocket.AsyncSocket
 
             ddd.OnCompleted(() =>
             {
+                // A failed read, e.g. after Close, ends the loop.
+                if (t.IsFaulted) return;
                 byte[] ret = ddd.GetResult();
                 if (ret == null) return;
                 // Zero bytes means the peer closed its side; the loop stops here without closing

@@ -1,0 +1,146 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+using YSocket;
+using YSocket.AsyncSocket;
+using YSocket.Util;
+
+namespace SocketSolution.Tests
+{
+    public class YSocketTests
+    {
+        /// <summary>The next message, or null when none comes within the wait.</summary>
+        internal static string Next(BlockingCollection<string> messages, int milliseconds = 5000)
+        {
+            messages.TryTake(out string message, milliseconds);
+            return message;
+        }
+
+        /// <summary>
+        /// Runs the socket callbacks posted to it, as a window's context does, and keeps what they throw:
+        /// a plain program would die of it.
+        /// </summary>
+        class FaultRecordingContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<string> Faults = new BlockingCollection<string>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    try { callback(state); }
+                    catch (System.Exception e) { Faults.Add(e.Message); }
+                });
+            }
+        }
+
+        [Fact]
+        public void ServerReceivesWhatTheClientSends()
+        {
+            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트b);
+            var serverSys = new BlockingCollection<string>();
+            var received = new BlockingCollection<string>();
+            server.ActSysMessage += serverSys.Add;
+            server.ActReceiveMessage += received.Add;
+            Assert.True(server.Start().Result);
+            Assert.Equal("서버시작", Next(serverSys));
+
+            QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트b);
+            var clientSys = new BlockingCollection<string>();
+            client.ActSysMessage += clientSys.Add;
+            client.Connect();
+            Assert.Equal("접속됨", Next(clientSys));
+
+            client.ActSendMessage("안녕 hello");
+            Assert.Equal("안녕 hello", Next(received));
+        }
+
+        [Fact]
+        public void ClientCloseStopsSending()
+        {
+            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트c);
+            var received = new BlockingCollection<string>();
+            server.ActReceiveMessage += received.Add;
+            Assert.True(server.Start().Result);
+            QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트c);
+            var clientSys = new BlockingCollection<string>();
+            client.ActSysMessage += clientSys.Add;
+            client.Connect();
+            Assert.Equal("접속됨", Next(clientSys));
+
+            client.ActSendMessage("first");
+            Assert.Equal("first", Next(received));
+            client.Close();
+            client.ActSendMessage("second");
+            Assert.Null(Next(received, 500));
+        }
+
+        [Fact]
+        public void ServerCloseDropsClientsAndFreesThePort()
+        {
+            var context = new FaultRecordingContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트d);
+            var serverSys = new BlockingCollection<string>();
+            var received = new BlockingCollection<string>();
+            server.ActSysMessage += serverSys.Add;
+            server.ActReceiveMessage += received.Add;
+            Assert.True(server.Start().Result);
+            Assert.Equal("서버시작", Next(serverSys));
+            using (var tcp = new TcpClient())
+            {
+                tcp.Connect(server.LocalSocketIpEndPoint);
+                NetworkStream stream = tcp.GetStream();
+                stream.Write(Encoding.UTF8.GetBytes("x"), 0, 1);
+                Assert.Equal("x", Next(received));
+
+                server.Close();
+                Assert.Equal("서버종료", Next(serverSys));
+                Assert.Equal(0, stream.Read(new byte[16], 0, 16));
+            }
+
+            QualarexAsyncServerSocket again = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트d);
+            Assert.True(again.Start().Result);
+            again.Close();
+            // The failed accepts and reads of the closed sockets end their loops quietly.
+            Assert.Null(Next(context.Faults, 300));
+        }
+
+        [Fact]
+        public void StartAndConnectRefuseWithoutEndPointOrProtocol()
+        {
+            QualarexAsyncServerSocket noEndPoint = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트a);
+            noEndPoint.LocalSocketIpEndPoint = null;
+            QualarexAsyncServerSocket noProtocol = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트a);
+            noProtocol.Yun통신규약 = null;
+            Assert.False(noEndPoint.Start().Result);
+            Assert.False(noProtocol.Start().Result);
+
+            QualarexAsyncClientSocket clientNoEndPoint = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트a);
+            clientNoEndPoint.LocalSocketIpEndPoint = null;
+            QualarexAsyncClientSocket clientNoProtocol = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트a);
+            clientNoProtocol.Yun통신규약 = null;
+            Assert.False(clientNoEndPoint.Connect());
+            Assert.False(clientNoProtocol.Connect());
+        }
+
+        [Fact]
+        public void StateMessagesHaveTheirExactText()
+        {
+            Assert.Equal("서버 은/는 '시작' 되었습니다.", QualarexSocketMsg.Get상태Msg(Yun구동상태.시작, "서버"));
+            Assert.Equal("'n1'  '접속'   '실패' 했습니다.", QualarexSocketMsg.Get상태Msg(Yun구동상태.실패, "n1", "접속"));
+        }
+
+        [Fact]
+        public void LocalAddressIsTheSameIPv4InBothForms()
+        {
+            IPAddress address = QualarexNetAddresHelper.GetLocalIPAddress();
+            Assert.Equal(AddressFamily.InterNetwork, address.AddressFamily);
+            Assert.Equal(address.ToString(), QualarexNetAddresHelper.GetLocalIPAddressString());
+        }
+    }
+}
