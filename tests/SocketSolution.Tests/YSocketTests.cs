@@ -38,22 +38,32 @@ namespace SocketSolution.Tests
             }
         }
 
-        [Fact]
-        public void ServerReceivesWhatTheClientSends()
+        static QualarexAsyncServerSocket StartedServer(int port, BlockingCollection<string> serverSys, BlockingCollection<string> received)
         {
-            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트b);
-            var serverSys = new BlockingCollection<string>();
-            var received = new BlockingCollection<string>();
+            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(port);
             server.ActSysMessage += serverSys.Add;
             server.ActReceiveMessage += received.Add;
             Assert.True(server.Start().Result);
             Assert.Equal("서버시작", Next(serverSys));
+            return server;
+        }
 
-            QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트b);
+        static QualarexAsyncClientSocket ConnectedClient(int port)
+        {
+            QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(port);
             var clientSys = new BlockingCollection<string>();
             client.ActSysMessage += clientSys.Add;
             client.Connect();
             Assert.Equal("접속됨", Next(clientSys));
+            return client;
+        }
+
+        [Fact]
+        public void ServerReceivesWhatTheClientSends()
+        {
+            var received = new BlockingCollection<string>();
+            StartedServer(Yun통신규약.사용포트b, new BlockingCollection<string>(), received);
+            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트b);
 
             client.ActSendMessage("안녕 hello");
             Assert.Equal("안녕 hello", Next(received));
@@ -62,15 +72,9 @@ namespace SocketSolution.Tests
         [Fact]
         public void ClientCloseStopsSending()
         {
-            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트c);
             var received = new BlockingCollection<string>();
-            server.ActReceiveMessage += received.Add;
-            Assert.True(server.Start().Result);
-            QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트c);
-            var clientSys = new BlockingCollection<string>();
-            client.ActSysMessage += clientSys.Add;
-            client.Connect();
-            Assert.Equal("접속됨", Next(clientSys));
+            StartedServer(Yun통신규약.사용포트c, new BlockingCollection<string>(), received);
+            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트c);
 
             client.ActSendMessage("first");
             Assert.Equal("first", Next(received));
@@ -84,14 +88,10 @@ namespace SocketSolution.Tests
         {
             var context = new FaultRecordingContext();
             SynchronizationContext.SetSynchronizationContext(context);
-            QualarexAsyncServerSocket server = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트d);
             var serverSys = new BlockingCollection<string>();
             var received = new BlockingCollection<string>();
-            server.ActSysMessage += serverSys.Add;
-            server.ActReceiveMessage += received.Add;
-            Assert.True(server.Start().Result);
-            Assert.Equal("서버시작", Next(serverSys));
-            using (var tcp = new TcpClient())
+            QualarexAsyncServerSocket server = StartedServer(Yun통신규약.사용포트d, serverSys, received);
+            using (var tcp = new TcpClient { ReceiveTimeout = 5000 })
             {
                 tcp.Connect(server.LocalSocketIpEndPoint);
                 NetworkStream stream = tcp.GetStream();
