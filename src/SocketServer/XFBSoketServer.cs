@@ -77,7 +77,7 @@ namespace SocketServer
             }
             catch (Exception e)
             {
-
+                throw;
             }
         }
 
@@ -86,15 +86,18 @@ namespace SocketServer
         /// </summary>
         public void Close()
         {
-            for (int i = 0; i < _listSocketClient.Count; i++)
+            lock (_listSocketClient)
             {
-                _listSocketClient[i].Close();
-                _listSocketClient[i].Dispose();
-                // Each slot is set to null after closing, and the list is then emptied by Clear.
-                _listSocketClient[i] = null;
+                for (int i = 0; i < _listSocketClient.Count; i++)
+                {
+                    _listSocketClient[i].Close();
+                    _listSocketClient[i].Dispose();
+                    // Each slot is set to null after closing, and the list is then emptied by Clear.
+                    _listSocketClient[i] = null;
 
+                }
+                _listSocketClient.Clear();
             }
-            _listSocketClient.Clear();
 
             if (_socketMain != null)
             {
@@ -132,13 +135,23 @@ namespace SocketServer
                 }
 
                 // 접속된 클라이언트 명단에 추가
-                _listSocketClient.Add(socket);
+                lock (_listSocketClient)
+                {
+                    _listSocketClient.Add(socket);
+                }
 
                 // 다른 Client의 접속을 기다리는 Loop
                 _socketMain.BeginAccept(new AsyncCallback(AcceptCallback), null);
             }
+            catch (ObjectDisposedException)
+            {
+                // The listener is closed: no further accept.
+            }
             catch (Exception e)
             {
+                // Anything else, e.g. a connected callback that throws, still leaves the server
+                // accepting.
+                _socketMain.BeginAccept(new AsyncCallback(AcceptCallback), null);
             }
         }
 
@@ -158,20 +171,23 @@ namespace SocketServer
                 //Client가 연결을 끊으면.
                 if (nReceived == 0)
                 {
-                    for (int i = 0; i < _listSocketClient.Count; i++)
+                    lock (_listSocketClient)
                     {
-                        if (_listSocketClient[i].RemoteEndPoint.Equals(obj.WorkingSocket.RemoteEndPoint))
+                        for (int i = 0; i < _listSocketClient.Count; i++)
                         {
-                            if (_disconectedCallback != null)
+                            if (_listSocketClient[i].RemoteEndPoint.Equals(obj.WorkingSocket.RemoteEndPoint))
                             {
-                                _disconectedCallback(_listSocketClient[i].RemoteEndPoint.ToString());
-                            }
+                                if (_disconectedCallback != null)
+                                {
+                                    _disconectedCallback(_listSocketClient[i].RemoteEndPoint.ToString());
+                                }
 
-                            // 명단에서 삭제, 메모리 해제
-                            _listSocketClient[i].Close();
-                            _listSocketClient[i].Dispose();
-                            _listSocketClient.RemoveAt(i);
-                            break;
+                                // 명단에서 삭제, 메모리 해제
+                                _listSocketClient[i].Close();
+                                _listSocketClient[i].Dispose();
+                                _listSocketClient.RemoveAt(i);
+                                break;
+                            }
                         }
                     }
 
@@ -203,6 +219,16 @@ namespace SocketServer
                     obj.WorkingSocket.BeginReceive(obj.Buffer, 0, 1024, SocketFlags.None, new AsyncCallback(DataReceived), obj); ;
                 }
             }
+            catch (SocketException)
+            {
+                // A failed read, e.g. when the client resets, drops the client: it leaves the list
+                // and is closed.
+                lock (_listSocketClient)
+                {
+                    _listSocketClient.Remove(obj.WorkingSocket);
+                }
+                obj.WorkingSocket.Close();
+            }
             catch
             {
 
@@ -220,9 +246,19 @@ namespace SocketServer
 
             // The message is encoded once and the same bytes go to every connected client, one
             // after another.
-            for (int i = 0; i < _listSocketClient.Count; i++)
+            lock (_listSocketClient)
             {
-                _listSocketClient[i].Send(sendbuff);
+                for (int i = 0; i < _listSocketClient.Count; i++)
+                {
+                    try
+                    {
+                        _listSocketClient[i].Send(sendbuff);
+                    }
+                    catch (SocketException)
+                    {
+                        // A client that has gone is skipped; the others still get the message.
+                    }
+                }
             }
         }
     }

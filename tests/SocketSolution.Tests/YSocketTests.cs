@@ -48,10 +48,9 @@ namespace SocketSolution.Tests
             return server;
         }
 
-        static QualarexAsyncClientSocket ConnectedClient(int port)
+        static QualarexAsyncClientSocket ConnectedClient(int port, BlockingCollection<string> clientSys)
         {
             QualarexAsyncClientSocket client = QualarexAsyncSocketFactory.SetupClient(port);
-            var clientSys = new BlockingCollection<string>();
             client.ActSysMessage += clientSys.Add;
             client.Connect();
             Assert.Equal("접속됨", Next(clientSys));
@@ -63,7 +62,7 @@ namespace SocketSolution.Tests
         {
             var received = new BlockingCollection<string>();
             StartedServer(Yun통신규약.사용포트b, new BlockingCollection<string>(), received);
-            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트b);
+            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트b, new BlockingCollection<string>());
 
             client.ActSendMessage("안녕 hello");
             Assert.Equal("안녕 hello", Next(received));
@@ -73,14 +72,22 @@ namespace SocketSolution.Tests
         public void ClientCloseStopsSending()
         {
             var received = new BlockingCollection<string>();
-            StartedServer(Yun통신규약.사용포트c, new BlockingCollection<string>(), received);
-            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트c);
+            QualarexAsyncServerSocket server = StartedServer(Yun통신규약.사용포트c, new BlockingCollection<string>(), received);
+            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트c, new BlockingCollection<string>());
 
             client.ActSendMessage("first");
             Assert.Equal("first", Next(received));
             client.Close();
             client.ActSendMessage("second");
             Assert.Null(Next(received, 500));
+
+            // The server closes its side of a client that has closed its own.
+            using (var tcp = new TcpClient { ReceiveTimeout = 5000 })
+            {
+                tcp.Connect(server.LocalSocketIpEndPoint);
+                tcp.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, tcp.GetStream().Read(new byte[1], 0, 1));
+            }
         }
 
         [Fact]
@@ -91,6 +98,8 @@ namespace SocketSolution.Tests
             var serverSys = new BlockingCollection<string>();
             var received = new BlockingCollection<string>();
             QualarexAsyncServerSocket server = StartedServer(Yun통신규약.사용포트d, serverSys, received);
+            var clientSys = new BlockingCollection<string>();
+            QualarexAsyncClientSocket client = ConnectedClient(Yun통신규약.사용포트d, clientSys);
             using (var tcp = new TcpClient { ReceiveTimeout = 5000 })
             {
                 tcp.Connect(server.LocalSocketIpEndPoint);
@@ -102,6 +111,14 @@ namespace SocketSolution.Tests
                 Assert.Equal("서버종료", Next(serverSys));
                 Assert.Equal(0, stream.Read(new byte[16], 0, 16));
             }
+            // A client that still sends is told of the failure.
+            string failure = null;
+            for (int i = 0; i < 5 && failure == null; i++)
+            {
+                client.ActSendMessage("late");
+                failure = Next(clientSys, 300);
+            }
+            Assert.NotNull(failure);
 
             QualarexAsyncServerSocket again = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트d);
             Assert.True(again.Start().Result);
@@ -111,7 +128,7 @@ namespace SocketSolution.Tests
         }
 
         [Fact]
-        public void StartAndConnectRefuseWithoutEndPointOrProtocol()
+        public void StartAndConnectRefuseWithoutEndPointProtocolOrServer()
         {
             QualarexAsyncServerSocket noEndPoint = QualarexAsyncSocketFactory.SetupServer(Yun통신규약.사용포트a);
             noEndPoint.LocalSocketIpEndPoint = null;
@@ -126,6 +143,13 @@ namespace SocketSolution.Tests
             clientNoProtocol.Yun통신규약 = null;
             Assert.False(clientNoEndPoint.Connect());
             Assert.False(clientNoProtocol.Connect());
+
+            // Nothing listens on 사용포트a in the tests.
+            var clientSys = new BlockingCollection<string>();
+            QualarexAsyncClientSocket noServer = QualarexAsyncSocketFactory.SetupClient(Yun통신규약.사용포트a);
+            noServer.ActSysMessage += clientSys.Add;
+            noServer.Connect();
+            Assert.Equal("'n1'  '접속'   '실패' 했습니다.", Next(clientSys));
         }
 
         [Fact]

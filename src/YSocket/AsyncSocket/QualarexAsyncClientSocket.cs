@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using System.Net.Sockets;
+using YSocket.Util;
 
 namespace YSocket.AsyncSocket
 {
@@ -22,13 +23,14 @@ namespace YSocket.AsyncSocket
         private void SendEventSetup()
         {
 
+            this.ActSendMessage -= SendMessage2;
             this.ActSendMessage += SendMessage2;
         }
        
         /// <summary>
         /// Returns false without creating a socket when the end point or protocol is unset.
         /// Otherwise it returns ConnectAsync's result: false means the connect finished
-        /// synchronously, and then 접속완료 is not raised.
+        /// synchronously, and then 접속완료 is called here.
         /// </summary>
         public bool Connect()
         {
@@ -38,20 +40,26 @@ namespace YSocket.AsyncSocket
                 return false;
             }
 
-            // Each call adds another SendMessage2 handler, so one ActSendMessage call sends once
-            // per earlier Connect.
+            // SendMessage2 is handed on once, however often Connect is called.
             this.SendEventSetup();
             this.LocalSocket = this.GetTcpSocket();
             SocketAsyncEventArgs connectArgs = new SocketAsyncEventArgs();
             connectArgs.Completed += 접속완료;
             connectArgs.RemoteEndPoint = this.LocalSocketIpEndPoint;
-            return this.LocalSocket.ConnectAsync(connectArgs);
+            bool pending = this.LocalSocket.ConnectAsync(connectArgs);
+            if (!pending) this.접속완료(this.LocalSocket, connectArgs);
+            return pending;
         }
 
         Socket ConnectedSocket { get; set; }
 
         private void 접속완료(object sender, SocketAsyncEventArgs e)
         {
+            if (e.SocketError != SocketError.Success)
+            {
+                this.ActSysMessage?.Invoke(QualarexSocketMsg.Get상태Msg(Yun구동상태.실패, this.Nm, "접속"));
+                return;
+            }
             // Sends go through ConnectedSocket, not LocalSocket; it stays null until this callback
             // has run.
             this.ConnectedSocket = e.ConnectSocket;
@@ -109,7 +117,15 @@ namespace YSocket.AsyncSocket
             {
                 if (this.ConnectedSocket.Connected)
                 {
-                    int ret = await this.SendData(this.ConnectedSocket, args);
+                    try
+                    {
+                        int ret = await this.SendData(this.ConnectedSocket, args);
+                    }
+                    catch (SocketException e)
+                    {
+                        // A failed send, e.g. after the server has closed, is reported, not thrown.
+                        this.ActSysMessage?.Invoke(e.Message);
+                    }
                 }
 
             }

@@ -56,11 +56,14 @@ namespace YSocket.AsyncSocket
         /// </summary>
         public void Close()
         {
-            foreach (Socket socket in this._sockets)
+            lock (this._sockets)
             {
-                socket.Close();
+                foreach (Socket socket in this._sockets)
+                {
+                    socket.Close();
+                }
+                this._sockets.Clear();
             }
-            this._sockets.Clear();
             this.LocalSocket.Close();
 
             this.ActSysMessage?.Invoke("서버종료");
@@ -87,7 +90,10 @@ namespace YSocket.AsyncSocket
                 // A failed accept, e.g. after the listener is closed, queues no further accept.
                 if (task.IsFaulted) return;
                 Socket accepted = tt.GetResult();
-                this._sockets.Add(accepted);
+                lock (this._sockets)
+                {
+                    this._sockets.Add(accepted);
+                }
 
                 this.LoopReceive(accepted);
 
@@ -158,13 +164,18 @@ namespace YSocket.AsyncSocket
 
             ddd.OnCompleted(() =>
             {
-                // A failed read, e.g. after Close, ends the loop.
-                if (t.IsFaulted) return;
-                byte[] ret = ddd.GetResult();
-                if (ret == null) return;
-                // Zero bytes means the peer closed its side; the loop stops here without closing
-                // the socket.
-                if (ret.Length == 0) return;
+                // A failed read, e.g. after Close or a reset, and zero bytes, when the peer closed its
+                // side, end the loop: the socket is closed and leaves _sockets.
+                byte[] ret = t.IsFaulted ? null : ddd.GetResult();
+                if (ret == null || ret.Length == 0)
+                {
+                    lock (this._sockets)
+                    {
+                        this._sockets.Remove(socket);
+                    }
+                    socket.Close();
+                    return;
+                }
 
                 string recv = Encoding.UTF8.GetString(ret);
 
@@ -272,11 +283,11 @@ namespace YSocket.AsyncSocket
 
                     byte[] param2 = new byte[result];
                     Buffer.BlockCopy(buffer, 0, param2, 0, result);
-                    tcs.SetResult(param2);
+                    tcs.TrySetResult(param2);
                 }
                 catch (Exception e)
                 {
-                    tcs.SetException(e);
+                    tcs.TrySetException(e);
                 }
 
             }, socket);
