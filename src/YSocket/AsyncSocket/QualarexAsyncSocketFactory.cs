@@ -17,21 +17,19 @@ namespace YSocket.AsyncSocket
         public static QualarexAsyncServerSocket SetupServer(int port)
         {
 
-            QualarexAsyncServerSocket rrt = new QualarexAsyncServerSocket();
+            QualarexAsyncServerSocket server = new QualarexAsyncServerSocket();
 
-            IPAddress ttt = QualarexNetAddresHelper.GetLocalIPAddress();
-            rrt.LocalSocketIpEndPoint = new IPEndPoint(ttt, port);
+            server.LocalSocketIpEndPoint = new IPEndPoint(QualarexNetAddresHelper.GetLocalIPAddress(), port);
 
             //통신설정
-            Yun통신규약 trts = new Yun통신규약()
+            server.Yun통신규약 = new Yun통신규약()
             {
 
                 HeaderSize = 4,
                 SocketBufferSize = 1024
             };
 
-            rrt.Yun통신규약 = trts;
-            return rrt;
+            return server;
         }
 
         /// <summary>
@@ -41,21 +39,19 @@ namespace YSocket.AsyncSocket
         public static QualarexAsyncClientSocket SetupClient(int port)
         {
 
-            QualarexAsyncClientSocket rrt = new QualarexAsyncClientSocket();
+            QualarexAsyncClientSocket client = new QualarexAsyncClientSocket();
 
-            IPAddress ttt = QualarexNetAddresHelper.GetLocalIPAddress();
-            rrt.LocalSocketIpEndPoint = new IPEndPoint(ttt, port);
+            client.LocalSocketIpEndPoint = new IPEndPoint(QualarexNetAddresHelper.GetLocalIPAddress(), port);
 
             //통신설정
-            Yun통신규약 trts = new Yun통신규약()
+            client.Yun통신규약 = new Yun통신규약()
             {
 
                 HeaderSize = 4,
                 SocketBufferSize = 1024
             };
 
-            rrt.Yun통신규약 = trts;
-            return rrt;
+            return client;
         }
 
     }
