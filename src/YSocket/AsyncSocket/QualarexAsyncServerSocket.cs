@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -80,16 +79,14 @@ namespace YSocket.AsyncSocket
 
             var task = this.AcceptTaskCompletionSource(this.LocalSocket);
 
-            var ddd = task.GetAwaiter();
+            var awaiter = task.GetAwaiter();
 
-            ddd.OnCompleted(() =>
+            awaiter.OnCompleted(() =>
             {
-
-                TaskAwaiter<Socket> tt = ddd;
 
                 // A failed accept, e.g. after the listener is closed, queues no further accept.
                 if (task.IsFaulted) return;
-                Socket accepted = tt.GetResult();
+                Socket accepted = awaiter.GetResult();
                 lock (this._sockets)
                 {
                     this._sockets.Add(accepted);
@@ -108,7 +105,7 @@ namespace YSocket.AsyncSocket
         private void Isworking()
         {
 
-            Func<Socket, bool> func = (a) =>
+            Func<Socket, bool> canSend = (a) =>
             {
                 try
                 {
@@ -128,7 +125,7 @@ namespace YSocket.AsyncSocket
 
                 await Task.Delay(2000);
                 GC.Collect();
-                var deleteList = this._sockets.Where((s) => !func(s)).ToList();
+                var deleteList = this._sockets.Where((s) => !canSend(s)).ToList();
                 foreach (Socket item in deleteList)
                 {
 
@@ -159,14 +156,14 @@ namespace YSocket.AsyncSocket
 
             var t = this.ReceiveTaskCompletionSource(socket);
 
-            var ddd = t.GetAwaiter();
+            var awaiter = t.GetAwaiter();
 
 
-            ddd.OnCompleted(() =>
+            awaiter.OnCompleted(() =>
             {
                 // A failed read, e.g. after Close or a reset, and zero bytes, when the peer closed its
                 // side, end the loop: the socket is closed and leaves _sockets.
-                byte[] ret = t.IsFaulted ? null : ddd.GetResult();
+                byte[] ret = t.IsFaulted ? null : awaiter.GetResult();
                 if (ret == null || ret.Length == 0)
                 {
                     lock (this._sockets)
@@ -195,16 +192,15 @@ namespace YSocket.AsyncSocket
 
 
 
-            var ddd = await this.ReceiveTaskCompletionSource(socket, token);
-            if (ddd == null)
+            var ret = await this.ReceiveTaskCompletionSource(socket, token);
+            if (ret == null)
             {
                 return;
             }
-            if (ddd.Length < 1)
+            if (ret.Length < 1)
             {
                 return;
             }
-            byte[] ret = ddd;
 
             string recv = Encoding.UTF8.GetString(ret);
 
@@ -216,9 +212,9 @@ namespace YSocket.AsyncSocket
 
         private void 자료받기(IAsyncResult ar)
         {
-            Socket seli = ar.AsyncState as Socket;
+            Socket socket = ar.AsyncState as Socket;
 
-            int workint = seli.EndReceive(ar);
+            int count = socket.EndReceive(ar);
 
         }
 
@@ -241,14 +237,14 @@ namespace YSocket.AsyncSocket
             {
                 try
                 {
-                    Socket inensocket = ar.AsyncState as Socket;
+                    Socket innerSocket = ar.AsyncState as Socket;
 
 
-                    int result = inensocket.EndReceive(ar);
+                    int result = innerSocket.EndReceive(ar);
 
-                    byte[] param2 = new byte[result];
-                    Buffer.BlockCopy(buffer, 0, param2, 0, result);
-                    tcs.SetResult(param2);
+                    byte[] received = new byte[result];
+                    Buffer.BlockCopy(buffer, 0, received, 0, result);
+                    tcs.SetResult(received);
                 }
                 catch (Exception e)
                 {
@@ -278,12 +274,12 @@ namespace YSocket.AsyncSocket
             {
                 try
                 {
-                    Socket inensocket = ar.AsyncState as Socket;
-                    int result = inensocket.EndReceive(ar);
+                    Socket innerSocket = ar.AsyncState as Socket;
+                    int result = innerSocket.EndReceive(ar);
 
-                    byte[] param2 = new byte[result];
-                    Buffer.BlockCopy(buffer, 0, param2, 0, result);
-                    tcs.TrySetResult(param2);
+                    byte[] received = new byte[result];
+                    Buffer.BlockCopy(buffer, 0, received, 0, result);
+                    tcs.TrySetResult(received);
                 }
                 catch (Exception e)
                 {
@@ -314,47 +310,47 @@ namespace YSocket.AsyncSocket
 
                 try
                 {
-                    Socket ddd = a.AsyncState as Socket;
-                    Socket accepted = ddd.EndAccept(a);
+                    Socket listener = a.AsyncState as Socket;
+                    Socket accepted = listener.EndAccept(a);
                     tcs.SetResult(accepted);
                 }
-                catch (Exception ash)
+                catch (Exception e)
                 {
-                    tcs.SetException(ash);
+                    tcs.SetException(e);
                 }
 
             }), socket);
             return tcs.Task;
         }
 
-        private void 접속완료(object sender, SocketAsyncEventArgs accepteEar)
+        private void 접속완료(object sender, SocketAsyncEventArgs acceptArgs)
         {
             this.ActSysMessage?.Invoke("접속완료");
 
-            Socket accepted = accepteEar.AcceptSocket;
+            Socket accepted = acceptArgs.AcceptSocket;
 
             //receive Stup~~~~~~~~~~~~~
-            SocketAsyncEventArgs qq = new SocketAsyncEventArgs();
-            qq.SetBuffer(0, 1024);
-            qq.Completed += 수신완료;
+            SocketAsyncEventArgs receiveArgs = new SocketAsyncEventArgs();
+            receiveArgs.SetBuffer(0, 1024);
+            receiveArgs.Completed += 수신완료;
 
-            accepteEar.AcceptSocket = null;
+            acceptArgs.AcceptSocket = null;
 
 
             try
             {
-                bool willRaiseEvent = accepted.ReceiveAsync(qq);
+                accepted.ReceiveAsync(receiveArgs);
 
                 
             }
-            catch (Exception dd)
+            catch (Exception e)
             {
-                this.ActSysMessage?.Invoke(dd.Message);
+                this.ActSysMessage?.Invoke(e.Message);
             }
             
             
-            accepteEar.AcceptSocket = null;
-            this.LocalSocket.AcceptAsync(accepteEar);
+            acceptArgs.AcceptSocket = null;
+            this.LocalSocket.AcceptAsync(acceptArgs);
 
         }
 
@@ -365,7 +361,7 @@ namespace YSocket.AsyncSocket
             IList<ArraySegment<byte>> bufs = e.BufferList;
             byte[] buffer = e.Buffer;
 
-            int ccc = e.BytesTransferred;
+            int count = e.BytesTransferred;
 
         }
     }
