@@ -119,7 +119,7 @@ namespace YSocket.AsyncSocket
                 {
                     try
                     {
-                        int ret = await this.SendData(this.ConnectedSocket, args);
+                        await this.SendData(this.ConnectedSocket, args);
                     }
                     catch (SocketException e)
                     {
@@ -138,13 +138,13 @@ namespace YSocket.AsyncSocket
         private Task<int> SendData(Socket socket, string args)
         {
             TaskCompletionSource<int> tcs = new TaskCompletionSource<int>(socket);
-            byte[] param1 = Encoding.UTF8.GetBytes(args);
-            socket.BeginSend(param1, 0, param1.Length, SocketFlags.None, ar =>
+            byte[] data = Encoding.UTF8.GetBytes(args);
+            socket.BeginSend(data, 0, data.Length, SocketFlags.None, ar =>
             {
                 try
                 {
-                    Socket inensocket = ar.AsyncState as Socket;
-                    int result = inensocket.EndSend(ar);
+                    Socket innerSocket = ar.AsyncState as Socket;
+                    int result = innerSocket.EndSend(ar);
                     tcs.SetResult(result);
                 }
                 catch (Exception e)
@@ -160,7 +160,7 @@ namespace YSocket.AsyncSocket
         {
             int count = e.BytesTransferred;
             IList<ArraySegment<byte>> bufs = e.BufferList;
-            byte[] _buffer = e.Buffer;
+            byte[] buffer = e.Buffer;
             e.DisconnectReuseSocket = true;
             e.Dispose();
         }
