@@ -124,7 +124,7 @@ namespace SocketServer
                 obj.WorkingSocket = socket;
 
                 // Client로부터 데이터를 기다리는 비동기식 소켓 메서드
-                socket.BeginReceive(obj.Buffer, 0, 1024, SocketFlags.None, new AsyncCallback(DataReceived), obj);
+                socket.BeginReceive(obj.Buffer, 0, obj.BufferSize, SocketFlags.None, new AsyncCallback(DataReceived), obj);
 
                 // Client 접속 되엇다고 되엇다고 UI에 조포
                 if (_conectedCallback != null)
@@ -216,7 +216,7 @@ namespace SocketServer
                 {
                     // The next receive reuses the same buffer, so the data must be copied out
                     // before this point, as recvBuff is above.
-                    obj.WorkingSocket.BeginReceive(obj.Buffer, 0, 1024, SocketFlags.None, new AsyncCallback(DataReceived), obj); ;
+                    obj.WorkingSocket.BeginReceive(obj.Buffer, 0, obj.BufferSize, SocketFlags.None, new AsyncCallback(DataReceived), obj); ;
                 }
             }
             catch (SocketException)
